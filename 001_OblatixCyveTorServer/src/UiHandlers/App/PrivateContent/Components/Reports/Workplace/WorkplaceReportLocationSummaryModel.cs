@@ -1,0 +1,15 @@
+using Oblatix.CyveTor.Shared.Time;
+
+namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Reports.Workplace;
+
+/// <summary>
+/// Represents the summary of working days and time for a location.
+/// </summary>
+public record WorkplaceReportLocationSummaryModel(
+    int AllWorkingDays,
+    int SingleLocationDays,
+    int MultipleLocationsDays,
+    TimeSpanSeconds ActiveTime,
+    TimeSpanSeconds ProductiveTime,
+    TimeSpanSeconds UnproductiveTime,
+    decimal ProductivePercentage);

@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace CyveTor.Office365Calendar.Models;
+
+/// <summary>
+/// The DTO for a calendar event.
+/// </summary>
+/// <param name="Id">The ID of the item</param>
+/// <param name="Categories">The categories that are assigned to this item/event</param>
+/// <param name="Subject">The item's subject</param>
+/// <param name="Start">The item's start date and time</param>
+/// <param name="End">The item's end date and time</param>
+/// <param name="Location">The item's location</param>
+/// <param name="IsAllDay">Determine whether the event is an all-day event</param>
+public record CalendarItemDto(
+    [property: JsonPropertyName("id")]
+    string Id,
+
+    [property: JsonPropertyName("categories")]
+    List<object> Categories,
+
+    [property: JsonPropertyName("subject")]
+    string Subject,
+
+    [property: JsonPropertyName("start")]
+    StartDto Start,
+
+    [property: JsonPropertyName("end")]
+    EndDto End,
+
+    [property: JsonPropertyName("location")]
+    LocationDto Location,
+
+    [property: JsonPropertyName("isAllDay")]
+    bool IsAllDay
+);

@@ -1,0 +1,14 @@
+using Autofac;
+
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines
+{
+    public class MyTimelinesModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            // One instance per lifetime scope, so services injected into it share that scope.
+            builder.RegisterType<MyTimelinesControllerService>()
+                .InstancePerLifetimeScope();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Obsolete
+{
+    public class GeneralSettingses
+    {
+        /// <summary>
+        /// Null means the setting was not supplied, not that it is off.
+        /// </summary>
+        public bool? AllowEdit { get; set; }
+        public bool? AllowExit { get; set; }
+    }
+}
