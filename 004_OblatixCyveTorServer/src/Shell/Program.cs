@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.ServiceProcess;
 using Oblatix.CyveTor.Server.Host;
 using Oblatix.CyveTor.Server.Host.WindowsService;
-using Oblatix.CyveTor.Serviceability;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Logging.Profiling;
 using Oblatix.CyveTor.Shared.Serviceability;
