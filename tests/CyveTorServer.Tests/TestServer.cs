@@ -1,6 +1,11 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
+using Microsoft.AspNetCore.Identity;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Host;
+using Oblatix.CyveTor.Shared.Users;
 using Server.Shell;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +19,7 @@ namespace CyveTorServer.Tests;
 public sealed class TestServer : IDisposable
 {
     private readonly WebHostController _controller = new();
+    private readonly List<ServerUser> _users = [];
 
     public TestServer()
     {
@@ -31,6 +37,21 @@ public sealed class TestServer : IDisposable
         return this;
     }
 
+    /// <summary>
+    /// Adds a CyveTor user with the given password to users.json.
+    /// </summary>
+    public TestServer WithUser(int userId, string username, bool isAdministrator = false, string password = "secret", bool deleted = false, string? lockSecret = null)
+    {
+        var user = new ServerUser
+        {
+            UserId = userId, UserType = "CyveTor", UserKey = username.ToLower(), Username = username, DisplayName = username + " Name",
+            IsAdministrator = isAdministrator, Deleted = deleted, LockSecret = lockSecret
+        };
+        user.PasswordHash = new PasswordHasher<ServerUser>().HashPassword(user, password);
+        _users.Add(user);
+        return WithFile("users.json", JsonConvert.SerializeObject(_users));
+    }
+
     public TestServer Start()
     {
         Environment.SetEnvironmentVariable("CYVETOR_DATA_DIR", DataDirectory);
@@ -41,6 +62,25 @@ public sealed class TestServer : IDisposable
         Assert.NotNull(url);
         Client = new HttpClient { BaseAddress = new Uri(url!) };
         return this;
+    }
+
+    public Task<HttpResponseMessage> RequestTokenAsync(string username, string password) =>
+        Client.PostAsync("api/oauth/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "password", ["username"] = username, ["password"] = password
+        }));
+
+    /// <summary>
+    /// A client that sends the bearer token of the signed-in user.
+    /// </summary>
+    public async Task<HttpClient> SignInAsync(string username, string password = "secret")
+    {
+        var response = await RequestTokenAsync(username, password);
+        response.EnsureSuccessStatusCode();
+        var token = JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"]!.ToString();
+        var client = new HttpClient { BaseAddress = Client.BaseAddress };
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
     }
 
     public string ReadFile(string relativePath) => File.ReadAllText(Path.Combine(DataDirectory, relativePath));

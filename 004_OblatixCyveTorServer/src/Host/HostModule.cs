@@ -1,5 +1,13 @@
 using Autofac;
+using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.ErrorReports;
+using Oblatix.CyveTor.Server.Links;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Users;
+using Oblatix.CyveTor.Shared.Users.Caching;
+using Microsoft.AspNetCore.Authorization;
 
 namespace Oblatix.CyveTor.Server.Host
 {
@@ -9,6 +17,14 @@ namespace Oblatix.CyveTor.Server.Host
     {
       builder.RegisterType<RequestStore>()
         .InstancePerLifetimeScope();
+
+      builder.RegisterType<WebRequest>().As<IWebRequest>().InstancePerLifetimeScope();
+      builder.RegisterType<Uris>().As<IUris>().InstancePerLifetimeScope();
+      builder.RegisterType<Authorizer>().As<IAuthorizer>().As<IAuthorizationTokenAccessor>().InstancePerLifetimeScope();
+      builder.RegisterType<RequestUserRequiredAuthorizationHandler>().As<IAuthorizationHandler>().InstancePerLifetimeScope();
+
+      builder.Register(_ => new UserDatabase(Path.Combine(WebHostController.DataDirectory, "users.json"))).As<IUserDatabase>().SingleInstance();
+      builder.RegisterType<UserCache>().SingleInstance();
     }
   }
 }

@@ -1,9 +1,13 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Server.Authentication.CookieAuthentication;
+using Oblatix.CyveTor.Server.Demo;
+using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Serviceability;
+using Microsoft.AspNetCore.DataProtection;
 using Server.Shell;
 
 namespace Oblatix.CyveTor.Server.Host
@@ -68,11 +72,32 @@ namespace Oblatix.CyveTor.Server.Host
                     container.RegisterAssemblyModules(typeof(WebHostController).Assembly);
                 });
 
+                builder.Services.AddHttpContextAccessor();
+                builder.Services.AddDataProtection().PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(DataDirectory, "DataProtectionKeys")));
+                builder.Services.AddCyveTorAuthentication(() => new CookieValidator());
                 builder.Services.AddControllers()
                     .AddApplicationPart(typeof(WebHostController).Assembly)
                     .AddNewtonsoftJson();
 
                 var host = builder.Build();
+
+                // A refused operation (AuthorizationToken.AssertAuthorized) is answered with 403.
+                host.Use(async (context, next) =>
+                {
+                    try
+                    {
+                        await next(context);
+                    }
+                    catch (UnauthorizedAccessException) when (!context.Response.HasStarted)
+                    {
+                        context.Response.StatusCode = StatusCodes.Status403Forbidden;
+                    }
+                });
+                host.UseAuthentication();
+                if (globalAppSettings.GetSnapshot().Get<bool>("demo.enabled"))
+                    host.UseMiddleware<DemoUserMiddleware>();
+                host.UseMiddleware<HomeMiddleware>();
+                host.UseAuthorization();
                 host.MapControllers();
                 host.Start();
                 _host = host;

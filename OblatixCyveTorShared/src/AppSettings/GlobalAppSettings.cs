@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
+using Oblatix.CyveTor.Shared.Json;
 using Oblatix.CyveTor.Shared.Logging;
 
 namespace Oblatix.CyveTor.Shared.AppSettings
@@ -11,11 +11,7 @@ namespace Oblatix.CyveTor.Shared.AppSettings
     /// </summary>
     public class GlobalAppSettings
     {
-        internal static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
-        {
-            NullValueHandling = NullValueHandling.Ignore,
-            ContractResolver = new CamelCasePropertyNamesContractResolver()
-        });
+        internal static readonly JsonSerializer Serializer = JsonSerializer.Create(JsonSettings.Default);
 
         private readonly string _filePath;
         private readonly object _sync = new object();
@@ -67,7 +63,7 @@ namespace Oblatix.CyveTor.Shared.AppSettings
         internal async Task CommitAsync(JObject settings, CancellationToken cancellationToken)
         {
             var snapshot = new GlobalAppSettingsSnapshot((JObject)settings.DeepClone());
-            await File.WriteAllTextAsync(_filePath, settings.ToString(Formatting.Indented), cancellationToken).ConfigureAwait(false);
+            await File.WriteAllTextAsync(_filePath, settings.ToString(), cancellationToken).ConfigureAwait(false);
 
             Action<IGlobalAppSettingsSnapshot>[] subscribers;
             lock (_sync)
