@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Server.ClientSettings;

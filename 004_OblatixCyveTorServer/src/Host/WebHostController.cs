@@ -2,7 +2,9 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.Authentication.CookieAuthentication;
 using Oblatix.CyveTor.Server.Demo;
+using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Hosting;
+using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
@@ -69,6 +71,8 @@ namespace Oblatix.CyveTor.Server.Host
                 builder.Host.ConfigureContainer<ContainerBuilder>(container =>
                 {
                     container.RegisterInstance(globalAppSettings);
+                    container.Register(_ => globalAppSettings.GetSnapshot()).As<IGlobalAppSettingsSnapshot>().InstancePerLifetimeScope();
+                    container.RegisterClientSettings(globalAppSettings.GetSnapshot());
                     container.RegisterAssemblyModules(typeof(WebHostController).Assembly);
                 });
 
@@ -80,6 +84,7 @@ namespace Oblatix.CyveTor.Server.Host
                     .AddNewtonsoftJson();
 
                 var host = builder.Build();
+                DeploymentFilePasswords.Initialize(host.Services.GetRequiredService<IDataProtectionProvider>());
 
                 // A refused operation (AuthorizationToken.AssertAuthorized) is answered with 403.
                 host.Use(async (context, next) =>

@@ -11,7 +11,7 @@ namespace Oblatix.CyveTor.Server.Settings
     /// Keeps the client settings payload and its ETag current by rebuilding on every app settings
     /// change.
     /// </summary>
-    public class ClientSettingsCache
+    public class ClientSettingsCache : IClientSettingsCache
     {
         public ClientSettingsCacheContent CachedSettings { get; private set; }
         

@@ -10,5 +10,13 @@ namespace Oblatix.CyveTor.Shared.AppSettings
         {
             return snapshot.Get<string>("authentication.type") ?? "CyveTor";
         }
+
+        /// <summary>
+        /// The setting display.language, "en" when unset.
+        /// </summary>
+        public static string GetDisplayLanguage(this IGlobalAppSettingsSnapshot snapshot)
+        {
+            return snapshot.Get<string>("display.language") ?? "en";
+        }
     }
 }

@@ -8,13 +8,13 @@ using Oblatix.CyveTor.Server.ClientSettings.Dto;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Obsolete;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Setup;
-using Oblatix.CyveTor.Server.Handlers.WebSite.Json;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Http;
 using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Users;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -50,7 +50,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
             var resultData = data;
 
-            data.WriteToDefaultLocation(true);
+            data?.ResetPassword(true);
 
             return resultData;
         }
@@ -107,8 +107,8 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
                 if (updateClientPassword == false)
                 {
-                    var deploymentFile = globalAppSettings.GetDeploymentFile();
-                    deploymentFile.WriteToDefaultLocation(false);
+                    var deploymentFile = globalAppSettings.GetDeploymentContent();
+                    deploymentFile?.ResetPassword(false);
                     clientPassword = deploymentFile?.Server?.Password;
                 }
 
@@ -179,8 +179,8 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
                             }
                             else
                             {
-                                var deploymentFile = _globalAppSettings.GetSnapshot().GetDeploymentFile();
-                                deploymentFile.WriteToDefaultLocation(false);
+                                var deploymentFile = _globalAppSettings.GetSnapshot().GetDeploymentContent();
+                                deploymentFile?.ResetPassword(false);
                                 server.Password = deploymentFile?.Server?.Password;
                             }
                         }
@@ -194,7 +194,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
                 result.Server = server;
             }
 
-            result.WriteToDefaultLocation();
+            result.ProtectPasswords();
 
             var globalAppSettingsUpdater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
 

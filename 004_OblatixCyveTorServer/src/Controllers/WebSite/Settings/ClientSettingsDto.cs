@@ -228,6 +228,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings
         public KeyValuePair<string, string>[] DefaultRequestHeaders { get; set; }
         public SettingsServerTimelineDto[] Timelines { get; set; }
         public bool? PublishScreenshots { get; set; }
+        public ApproveServerTagsType? ApproveTagsType { get; set; }
         public string _overrideTimelines { get; set; }
         public string _overridePublishScreenshots { get; set; }
 
@@ -258,6 +259,17 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings
             };
 
             return js;
+        }
+
+        /// <summary>
+        /// Maps the setup form's option, "none", "warn" or "strict" in any letter case; any other
+        /// value is None.
+        /// </summary>
+        public static ApproveServerTagsType ApprovedTagTypeMapper(string option)
+        {
+            return Enum.TryParse<ApproveServerTagsType>(option, true, out var type) && Enum.IsDefined(type)
+                ? type
+                : ApproveServerTagsType.None;
         }
 
         public static CyveTorSettingsServer CreateCyveTorSettingsServerFromJsonServer(SettingsServer server)

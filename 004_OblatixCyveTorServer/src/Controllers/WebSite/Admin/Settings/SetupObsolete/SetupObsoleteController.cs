@@ -1,4 +1,4 @@
-namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.SetupObsolete;
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Obsolete;
 
 using DeploymentFile;
 using Oblatix.CyveTor.Server.Security;
@@ -6,6 +6,7 @@ using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.Http;
 using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.UserSettings.Dto;
 using Oblatix.CyveTor.Shared.UserSettings.Dto.Common;
 using Oblatix.CyveTor.Shared.Xml;
@@ -247,8 +248,10 @@ public class SetupObsoleteController : Controller
         
         Response.ContentType = MediaTypes.ApplicationXml;
         Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorSettings.xml");
-        // The UTF-8 encoding writes a byte order mark at the start of the downloaded XML file.
-        var memoryStream = new MemoryStream(new UTF8Encoding(true).GetBytes(text));
+        // The UTF-8 encoding's byte order mark goes at the start of the downloaded XML file;
+        // GetBytes alone does not write it.
+        var encoding = new UTF8Encoding(true);
+        var memoryStream = new MemoryStream(encoding.GetPreamble().Concat(encoding.GetBytes(text)).ToArray());
         return memoryStream;
     }
 

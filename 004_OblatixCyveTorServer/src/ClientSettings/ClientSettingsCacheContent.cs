@@ -1,0 +1,4 @@
+namespace Oblatix.CyveTor.Server.ClientSettings
+{
+    public record ClientSettingsCacheContent(string Content, string Etag);
+}

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Server.ClientSettings.Dto
+{
+    public enum ClientSettingsScreenshotsImageFormat
+    {
+        Png,
+        Jpg,
+        Webp
+    }
+}

@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.Http
+{
+    public static class MediaTypes
+    {
+        public const string ApplicationJson = "application/json";
+        public const string ApplicationXml = "application/xml";
+    }
+}

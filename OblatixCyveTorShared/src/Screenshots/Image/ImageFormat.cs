@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.Screenshots.Image
+{
+    public enum ImageFormat
+    {
+        Png,
+        Jpg,
+        Webp
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json.Linq;
+
+namespace CyveTorServer.Tests;
+
+public static class Http
+{
+    public static Task<HttpResponseMessage> PostFormAsync(this HttpClient client, string url, params (string Key, string Value)[] fields) =>
+        client.PostAsync(url, new FormUrlEncodedContent(fields.Select(a => new KeyValuePair<string, string>(a.Key, a.Value))));
+
+    public static async Task<JToken> GetJsonAsync(this HttpClient client, string url)
+    {
+        var response = await client.GetAsync(url);
+        response.EnsureSuccessStatusCode();
+        return JToken.Parse(await response.Content.ReadAsStringAsync());
+    }
+}
