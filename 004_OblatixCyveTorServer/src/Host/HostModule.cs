@@ -1,5 +1,6 @@
 using Autofac;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.License.Infralution;
 using Oblatix.CyveTor.Server.ErrorReports;
 using Oblatix.CyveTor.Server.Links;
 using Oblatix.CyveTor.Server.Security;
@@ -25,6 +26,9 @@ namespace Oblatix.CyveTor.Server.Host
 
       builder.Register(_ => new UserDatabase(Path.Combine(WebHostController.DataDirectory, "users.json"))).As<IUserDatabase>().SingleInstance();
       builder.RegisterType<UserCache>().SingleInstance();
+
+      builder.RegisterType<LicenseDataProvider>().SingleInstance();
+      builder.RegisterType<LicenseStore>().As<ILicenseReader>().As<ILicenseWriter>().SingleInstance();
     }
   }
 }

@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.License.Infralution
+{
+    public interface ILicenseWriter
+    {
+        Task ModifyLicenseAsync(LicenseModificationResult modification, CancellationToken cancellationToken);
+    }
+}
