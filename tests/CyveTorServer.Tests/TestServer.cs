@@ -92,7 +92,7 @@ public sealed class TestServer : IDisposable
         Directory.Delete(DataDirectory, true);
     }
 
-    private static int FreePort()
+    public static int FreePort()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Server.ErrorReports;
 using Oblatix.CyveTor.Server.Links;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Web;
+using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
@@ -26,6 +27,9 @@ namespace Oblatix.CyveTor.Server.Host
 
       builder.Register(_ => new UserDatabase(Path.Combine(WebHostController.DataDirectory, "users.json"))).As<IUserDatabase>().SingleInstance();
       builder.RegisterType<UserCache>().SingleInstance();
+
+      builder.Register(c => new ErrorReportService(c.Resolve<GlobalAppSettings>(), Path.Combine(WebHostController.DataDirectory, "errorReports")))
+        .As<IErrorReportService>().SingleInstance();
 
       builder.RegisterType<LicenseDataProvider>().SingleInstance();
       builder.RegisterType<LicenseStore>().As<ILicenseReader>().As<ILicenseWriter>().SingleInstance();
