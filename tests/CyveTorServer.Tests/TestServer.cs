@@ -52,6 +52,19 @@ public sealed class TestServer : IDisposable
         return WithFile("users.json", JsonConvert.SerializeObject(_users));
     }
 
+    /// <summary>
+    /// Writes timelines/{key}.json; each activity's group display name is its key in upper case.
+    /// </summary>
+    public TestServer WithTimeline(string key, int ownerId, string schemaName, params (string Start, string End, string Group)[] activities) =>
+        WithTimeline(key, ownerId, "PC" + ownerId, schemaName, activities);
+
+    public TestServer WithTimeline(string key, int ownerId, string environmentId, string schemaName, params (string Start, string End, string Group)[] activities) =>
+        WithFile($"timelines/{key}.json", JsonConvert.SerializeObject(new
+        {
+            timelineKey = key, publishKey = key, ownerId, environmentId, schema = new { type = new { name = schemaName } },
+            activities = activities.Select(a => new { startTime = a.Start, endTime = a.End, group = new { key = a.Group, displayName = a.Group.ToUpper() } })
+        }));
+
     public TestServer Start()
     {
         Environment.SetEnvironmentVariable("CYVETOR_DATA_DIR", DataDirectory);

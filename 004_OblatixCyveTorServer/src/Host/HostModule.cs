@@ -6,7 +6,9 @@ using Oblatix.CyveTor.Server.Links;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Web;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Categories;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Shared.Users.Caching;
 using Microsoft.AspNetCore.Authorization;
@@ -27,6 +29,8 @@ namespace Oblatix.CyveTor.Server.Host
 
       builder.Register(_ => new UserDatabase(Path.Combine(WebHostController.DataDirectory, "users.json"))).As<IUserDatabase>().SingleInstance();
       builder.RegisterType<UserCache>().SingleInstance();
+      builder.Register(_ => new TimelineService(Path.Combine(WebHostController.DataDirectory, "timelines"))).As<ITimelineService>().SingleInstance();
+      builder.Register(_ => new CategoryDatabase(Path.Combine(WebHostController.DataDirectory, "categories.json"))).As<ICategoryDatabase>().SingleInstance();
 
       builder.Register(c => new ErrorReportService(c.Resolve<GlobalAppSettings>(), Path.Combine(WebHostController.DataDirectory, "errorReports")))
         .As<IErrorReportService>().SingleInstance();

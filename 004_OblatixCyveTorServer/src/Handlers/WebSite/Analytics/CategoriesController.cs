@@ -8,6 +8,7 @@ using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Categories;
 using Oblatix.CyveTor.Shared.Reporting;
+using Oblatix.CyveTor.Shared.Security;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

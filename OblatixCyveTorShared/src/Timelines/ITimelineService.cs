@@ -1,0 +1,7 @@
+namespace Oblatix.CyveTor.Shared.Timelines
+{
+    public interface ITimelineService
+    {
+        Task<Timeline[]> GetTimelinesAsync(CancellationToken cancellationToken);
+    }
+}
