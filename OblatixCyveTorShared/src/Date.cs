@@ -45,6 +45,8 @@ namespace Oblatix.CyveTor.Shared
         public static bool operator <=(Date left, Date right) => left.CompareTo(right) <= 0;
         public static bool operator >=(Date left, Date right) => left.CompareTo(right) >= 0;
 
+        public static implicit operator DateTime(Date date) => date.StartDateTime();
+
         public override string ToString() => Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
     }
 }

@@ -12,6 +12,15 @@ namespace Oblatix.CyveTor.Shared.AppSettings
         }
 
         /// <summary>
+        /// The setting workTime.expectedWorkHours ({"enabled": ..., "hours": ...}); unset, disabled
+        /// with 8 hours.
+        /// </summary>
+        public static WorkTimeExpectedWorkHours GetWorkTimeExpectedWorkHours(this IGlobalAppSettingsSnapshot snapshot)
+        {
+            return snapshot.Get<WorkTimeExpectedWorkHours>("workTime.expectedWorkHours") ?? WorkTimeExpectedWorkHours.Default;
+        }
+
+        /// <summary>
         /// The setting display.language, "en" when unset.
         /// </summary>
         public static string GetDisplayLanguage(this IGlobalAppSettingsSnapshot snapshot)

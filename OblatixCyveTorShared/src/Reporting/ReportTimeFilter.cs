@@ -7,7 +7,8 @@ namespace Oblatix.CyveTor.Shared.Reporting
     public record ReportTimeFilter(Date From, Date To, DayOfWeek[]? DaysOfWeek, int[]? HoursOfDay)
     {
         /// <summary>
-        /// The parts of an activity that the report counts, in local time.
+        /// The parts of an activity that the report counts, in local time, none of them across
+        /// midnight.
         /// </summary>
         public IEnumerable<(DateTime Start, DateTime End)> Clip(DateTimeOffset startTime, DateTimeOffset endTime)
         {
@@ -16,9 +17,10 @@ namespace Oblatix.CyveTor.Shared.Reporting
 
             while (start < end)
             {
-                var pieceEnd = DaysOfWeek == null && HoursOfDay == null
-                    ? end
-                    : Min(end, start.Date.AddHours(start.Hour + 1));
+                // Pieces end at midnight, and at each full hour when days or hours are narrowed.
+                var pieceEnd = Min(end, DaysOfWeek == null && HoursOfDay == null
+                    ? start.Date.AddDays(1)
+                    : start.Date.AddHours(start.Hour + 1));
 
                 if ((DaysOfWeek == null || DaysOfWeek.Contains(start.DayOfWeek)) && (HoursOfDay == null || HoursOfDay.Contains(start.Hour)))
                     yield return (start, pieceEnd);

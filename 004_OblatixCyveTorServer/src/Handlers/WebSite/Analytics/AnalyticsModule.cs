@@ -1,4 +1,5 @@
 using Autofac;
+using Oblatix.CyveTor.Server.WorkFreeDays;
 using Oblatix.CyveTor.Shared.Reporting.ReportQueries.TopGroups;
 
 namespace Oblatix.CyveTor.Server.Handlers.WebSite.Analytics;
@@ -11,5 +12,8 @@ public class AnalyticsModule : Module
         builder.RegisterType<TopGroupsReports>().InstancePerLifetimeScope();
         builder.RegisterType<CategoriesReportService>().InstancePerLifetimeScope();
         builder.RegisterType<TopGroupsReportService>().InstancePerLifetimeScope();
+        builder.RegisterType<ActiveDaysReport>().InstancePerLifetimeScope();
+        builder.RegisterType<WorkFreeDayService>().InstancePerLifetimeScope();
+        builder.RegisterType<RangeServiceProvider>().InstancePerLifetimeScope();
     }
 }

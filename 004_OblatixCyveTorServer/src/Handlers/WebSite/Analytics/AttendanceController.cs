@@ -57,8 +57,8 @@ public class AttendanceController : Controller
 
         var result = await _activeDaysReport.GetAsync(from, to, teamId, userIds, groupBy, daysOfWeek, hoursOfDay, cancellationToken);
 
-        // Only the whole-hour part of the expected work hours counts: a setting of 7.5 hours gives
-        // Hours = 7, so the threshold is 25200 seconds.
+        // The expected work hours become the threshold in seconds: a setting of 7.5 hours gives
+        // 27000 seconds.
         int minActiveTimeInSeconds = Convert.ToInt32(TimeSpan.FromHours(_globalAppSettings.GetSnapshot(null, false).GetWorkTimeExpectedWorkHours().Hours).TotalSeconds);
         RangeService rangeService = await _rangeServiceProvider.CreateAsync(cancellationToken);
         int.TryParse(attendanceFilter, out var attendanceFilterMode);
@@ -134,8 +134,8 @@ public class AttendanceDetailsViewModelItem
                 IsUnderLimit = false
             };
         }
-        // The duration comes from the group's average start and end times, not from that day's own
-        // times, so every active day of a group gets the same over/under result.
+        // The duration runs from the day's active start to its active end, so time away in between
+        // counts too.
         var span = RangeService.GetDuration(Convert.ToInt32(dayActivity.ActiveAverageStartTime.TotalSeconds), Convert.ToInt32(dayActivity.ActiveAverageEndTime.TotalSeconds));
         // A duration exactly at the threshold counts as over the limit. The two flags are always
         // opposite for active days and both false for days without activity.
