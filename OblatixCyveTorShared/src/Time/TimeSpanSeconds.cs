@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace Oblatix.CyveTor.Shared.Time
 {
     /// <summary>
@@ -7,6 +9,7 @@ namespace Oblatix.CyveTor.Shared.Time
     {
         public static readonly TimeSpanSeconds Zero = new TimeSpanSeconds(0);
 
+        [JsonIgnore]
         public double TotalMinutes => Seconds / 60d;
 
         public static TimeSpanSeconds FromTimeSpan(TimeSpan timeSpan) => new TimeSpanSeconds((long)timeSpan.TotalSeconds);

@@ -6,7 +6,7 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// Represents the activity at one location during a calendar day.
 /// </summary>
 public record WorkplaceReportDayLocationModel(
-    TimeSpanSeconds ActiveTime,
-    TimeOnlyMinutes Start,
-    TimeOnlyMinutes End,
-    decimal? ProductivePercentage);
+    TimeSpanSeconds ActivityTime,
+    TimeOnlyMinutes StartTime,
+    TimeOnlyMinutes EndTime,
+    decimal? ProductivityPercent);

@@ -6,10 +6,10 @@ namespace Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Report
 /// Represents the summary of working days and time for a location.
 /// </summary>
 public record WorkplaceReportLocationSummaryModel(
-    int AllWorkingDays,
-    int SingleLocationDays,
-    int MultipleLocationsDays,
-    TimeSpanSeconds ActiveTime,
+    int WorkingDays,
+    int WorkingDaysOnlyInOffice,
+    int MultipleLocationDays,
+    TimeSpanSeconds ActivityTime,
     TimeSpanSeconds ProductiveTime,
     TimeSpanSeconds UnproductiveTime,
-    decimal ProductivePercentage);
+    decimal ProductivityPercent);

@@ -1,0 +1,9 @@
+namespace Oblatix.CyveTor.Shared.ProductivityAndCategories
+{
+    public enum ProductivityType
+    {
+        Productive,
+        Unproductive,
+        Ignore
+    }
+}
