@@ -81,12 +81,13 @@ public class CategoriesReportService
                 cancellationToken).ConfigureAwait(false);
 
             var schemaName = ReportGroupTypeMap.GetSchemaName(type);
+            var groupsWithKeyHashes = result.GroupReportResults.Select(a => (Group: a, KeyHash: ReportHelper.CreateKeyHash(a.Key))).ToArray();
             var folderIds = (await _categoryDatabase.GetCategoryGroupsAsync(
-                    result.GroupReportResults.Select(a => new CategoryGroupKey(schemaName, ReportHelper.CreateKeyHash(a.Key))).ToArray(),
+                    groupsWithKeyHashes.Select(a => new CategoryGroupKey(schemaName, a.KeyHash)).ToArray(),
                     cancellationToken).ConfigureAwait(false))
                 .ToDictionary(a => a.CategoryGroupKey.GroupKeyHash, a => a.CategoryId);
 
-            groups.AddRange(result.GroupReportResults.Select(a => (a, folderIds.TryGetValue(ReportHelper.CreateKeyHash(a.Key), out var id) ? (int?)id : null)));
+            groups.AddRange(groupsWithKeyHashes.Select(a => (a.Group, folderIds.TryGetValue(a.KeyHash, out var id) ? (int?)id : null)));
             totalHours += result.TotalHours;
         }
 
