@@ -63,6 +63,9 @@ public class AttendanceTests
              (10, false, true, "1 1"), (11, false, false, "1 1"), (12, true, false, "0- 1")],
             rows);
 
+        var onlyAbsent = await client.GetJsonAsync("ui-api/analytics/attendance/getDetails?from=2026-12-07&to=2026-12-09&attendanceFilter=1");
+        Assert.All(onlyAbsent["items"]!, a => Assert.Equal(["bob Name"], a["users"]!.Select(u => (string)u["displayName"]!)));
+
         var tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
         var future = await client.GetJsonAsync($"ui-api/analytics/attendance/getDetails?from={tomorrow}&to={tomorrow}");
         Assert.All(future["items"]!.Single()["users"]!, a => Assert.Equal(2, (int)a["attendanceStatus"]!));

@@ -15,14 +15,14 @@ public class AuthorizationTests
             Assert.True((await admin.GetAsync("ui-api/setup")).IsSuccessStatusCode);
             Assert.Equal(HttpStatusCode.Forbidden, (await plain.GetAsync("ui-api/setup")).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.GetAsync("ui-api/setup")).StatusCode);
-            // Not a demo viewer: an unknown account is checked and found invalid.
-            Assert.Equal("1", await plain.GetStringAsync("ui-api/setup/checkUser?clientUsername=nobody"));
+            // Not a demo viewer: checking accounts is refused to a plain user.
+            Assert.Equal(HttpStatusCode.Forbidden, (await plain.PostFormAsync("ui-api/setup/checkUser", ("clientUsername", "nobody"))).StatusCode);
         }
 
         using (var server = new TestServer().WithUser(1, "admin", isAdministrator: true).WithFile("settings.json", """{"demo":{"enabled":true}}""").Start())
         {
             using var viewer = await server.SignInAsync("admin");
-            Assert.Equal("0", await viewer.GetStringAsync("ui-api/setup/checkUser?clientUsername=nobody"));
+            Assert.Equal("0", await viewer.CheckUserAsync("nobody"));
         }
     }
 }

@@ -30,7 +30,7 @@ public class SetupTests
         Assert.Equal(JTokenType.Null, get["server"]!["password"]!.Type);
 
         // Keeping the stored password, checking a domain account: no domain here, so Invalid.
-        Assert.Equal("1", await admin.GetStringAsync(@"ui-api/setup/checkUser?clientUsername=DOM\joe"));
+        Assert.Equal("1", await admin.CheckUserAsync(@"DOM\joe"));
     }
 
     [Fact]
@@ -39,10 +39,10 @@ public class SetupTests
         using var server = new TestServer().WithUser(1, "admin", isAdministrator: true).WithUser(2, "Joe").WithUser(3, "locked", lockSecret: "s").Start();
         using var admin = await server.SignInAsync("admin");
 
-        Assert.Equal("0", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername=JOE"));
-        Assert.Equal("2", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername=locked"));
-        Assert.Equal("1", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername=nobody"));
-        Assert.Equal("1", await admin.GetStringAsync("ui-api/setup/checkUser?clientUsername="));
+        Assert.Equal("0", await admin.CheckUserAsync("JOE"));
+        Assert.Equal("2", await admin.CheckUserAsync("locked"));
+        Assert.Equal("1", await admin.CheckUserAsync("nobody"));
+        Assert.Equal("1", await admin.CheckUserAsync(""));
     }
 
     [Fact]
@@ -85,6 +85,14 @@ public class SetupTests
         Assert.Equal(@"DOM\joe", (string)get["servers"]![0]!["username"]!);
         Assert.Equal(120, (int)get["timelinePublisher"]!["publishInterval"]!);
         Assert.False((bool)get["trayIcon"]!["show"]!);
+
+        // Saved again as reloaded (database password blank, not updated): the stored one is kept.
+        await admin.PostFormAsync("ui-api/setup-obsolete", ("serverUrl", "http://srv"), ("password", ""));
+        Assert.False(string.IsNullOrEmpty((string?)JObject.Parse(server.ReadFile("settings.json"))["deployment"]!["file"]!["database"]?["password"]));
+
+        // The account check takes its password in the body; no domain here, so false.
+        var check = await admin.PostFormAsync("ui-api/setup-obsolete/checkUser", ("clientUsername", @"DOM\joe"), ("clientPassword", "pw"), ("updateClientPassword", "true"));
+        Assert.Equal("false", await check.Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -94,6 +94,18 @@ public class UsageTests
     }
 
     [Fact]
+    public async Task The_same_key_as_an_application_and_as_a_document_keeps_each_its_own_folder()
+    {
+        using var same = new TestServer().WithUser(1, "alice", isAdministrator: true)
+            .WithTimeline("apps", 1, "CyveTor/Applications", ("2026-12-07T09:00:00+01:00", "2026-12-07T11:00:00+01:00", "notes"))
+            .WithTimeline("docs", 1, "CyveTor/Documents", ("2026-12-07T11:00:00+01:00", "2026-12-07T12:00:00+01:00", "notes")).Start();
+        using var alice = await same.SignInAsync("alice");
+        await alice.PostAsync("ui-api/analytics/serverFolders/setServerFolder?folderName=Work&type=1&displayKey=notes&name=Notes", null);
+        await alice.PostAsync("ui-api/analytics/serverFolders/setServerFolder?folderName=Fun&type=3&displayKey=notes&name=Notes", null);
+        Assert.Equal([("notes", 2, 66.67, 1), ("notes", 1, 33.33, 2)], await UsageAsync(alice, "types=1,3&maxResultCount=10"));
+    }
+
+    [Fact]
     public async Task Usage_pages_are_cut_from_the_merged_ranking()
     {
         using var server = StartWithUsage();

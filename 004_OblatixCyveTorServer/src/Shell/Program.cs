@@ -15,7 +15,7 @@ namespace Oblatix.CyveTor.Server.Shell
 {
 	public class Program
 	{
-		private const Int32 Win32ErrorCanceledByUser = unchecked((Int32)0x80004005);
+		private const Int32 Win32ErrorCanceledByUser = 1223;
 
 		private static Int32 Main(String[] args)
 		{
@@ -166,9 +166,9 @@ namespace Oblatix.CyveTor.Server.Shell
 			{
 				ApplicationLog.WriteError(exception);
 
-				// Win32Exception.ErrorCode holds the HRESULT, so this compares against 0x80004005
-				// rather than a native error number.
-				if (exception.ErrorCode == Win32ErrorCanceledByUser)
+				// NativeErrorCode is the Win32 error: 1223 (ERROR_CANCELLED) when the user declines
+				// the prompt. ErrorCode is the same generic HRESULT for every failure.
+				if (exception.NativeErrorCode == Win32ErrorCanceledByUser)
 				{
 					ConsoleHelper.WriteError("Canceled by user.");
 					return true;

@@ -11,7 +11,7 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace Oblatix.CyveTor.Server.Users;
 
-public partial class UserService(ILicenseReader licenseReader, IUserDatabase userDatabase) : IUserService
+public partial class UserService : IUserService
 {
     private readonly ILicenseReader _licenseReader = licenseReader;
     private readonly IUserDatabase _userDatabase = userDatabase;

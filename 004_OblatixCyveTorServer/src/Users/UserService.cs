@@ -10,6 +10,7 @@ using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.Licensing;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Users;
@@ -17,7 +18,8 @@ using Oblatix.CyveTor.Shared.Workgroups;
 
 namespace Oblatix.CyveTor.Server.Users;
 
-public class UserService(
+public partial class UserService(
+    ILicenseReader licenseReader,
     IUserDatabase userDatabase,
     IGroupDatabase groupDatabase,
     ITimelineService timelineService,
@@ -154,7 +156,7 @@ public class UserService(
                 SourceEmail = cyveTorUser.Email,
                 SourceFirstName = cyveTorUser.UserFirstName,
                 SourceLastName = cyveTorUser.UserLastName,
-                SourceGroups = cyveTorUser.Groups,
+                SourceGroups = [],
                 SourceFullName = cyveTorUser.UserFullName,
                 SourceOrganization = cyveTorUser.Organization,
                 HasImports = hasImports,
@@ -162,7 +164,7 @@ public class UserService(
         }
 
         // Group sync runs only when the incoming group list differs in content or order from the
-        // stored one.
+        // stored one; a new user starts with none, so its groups are synchronized.
         if (!existingUser.SourceGroups.SequenceEqual(cyveTorUser.Groups))
         {
             await cyveTorGroupSynchronizer.SyncAsync(existingUser.Id, cyveTorUser.Groups, cancellationToken).ConfigureAwait(false);

@@ -55,7 +55,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
             return resultData;
         }
 
-        [HttpGet("checkUser")]
+        [HttpPost("checkUser")]
         [Authorize]
         public async Task<object> CheckUser(
             string clientUsername,
@@ -68,6 +68,8 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
             {
                 return ClientValidStatus.Success;
             }
+
+            await _authorizer.AssertAuthorizationAsync(Operation.CreateSetup, cancellationToken);
 
             try
             {
@@ -155,7 +157,7 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
                         var serverUsers = await _userDatabase.GetAsync(
                             UserDatabaseQuery.AllNotMarkedAsDeleted.WithUserTypeAndKey(
                                 "CyveTor",
-                                model.ClientUsername.ToLower()
+                                model.ClientUsername.Trim().ToLower()
                             ),
                             CancellationToken.None
                         );

@@ -75,7 +75,9 @@ public class AttendanceDetailsViewModel
     public static AttendanceDetailsViewModel CreateFromResult(Date fromDate, Date toDate, ActiveDaysResult activeDaysResult,
         int minActiveTimeInSeconds, int attendanceFilter, RangeService rangeService)
     {
-        var items = AttendanceDetailsViewModelItem.CreateFromResult(fromDate, toDate, activeDaysResult, minActiveTimeInSeconds, rangeService);
+        // As in the summary, the absence filter drops groups from the items but not from the header.
+        var groups = attendanceFilter == (int)UserAttendanceFilterMode.OnlyWithAbsence ? activeDaysResult.Groups.Where(a => a.AbsentDays.Length > 0).ToArray() : activeDaysResult.Groups;
+        var items = AttendanceDetailsViewModelItem.CreateFromResult(fromDate, toDate, new ActiveDaysResult { Groups = groups, FromDate = activeDaysResult.FromDate, ToDate = activeDaysResult.ToDate }, minActiveTimeInSeconds, rangeService);
 
         var vm = new AttendanceDetailsViewModel
         {

@@ -80,12 +80,12 @@ public class UsageAllController : Controller
 
         var categoryGroups = await _categoryDatabase.GetCategoryGroupsAsync(categoryGroupKeys, cancellationToken);
 
-        // Keyed by hash alone, so the same hash under two schemas would make ToDictionary throw.
-        var groupFolderIds = categoryGroups.ToDictionary(a => a.CategoryGroupKey.GroupKeyHash, a => (int?)a.CategoryId);
+        // Keyed by schema and hash, so the same key text under two schemas keeps each its own folder.
+        var groupFolderIds = categoryGroups.ToDictionary(a => a.CategoryGroupKey, a => (int?)a.CategoryId);
 
-        return groupsWithKeyHashes.Select(a =>
+        return groupsWithKeyHashes.Select((a, i) =>
         {
-            var folderId = groupFolderIds.GetValueOrDefault(a.KeyHash);
+            var folderId = groupFolderIds.GetValueOrDefault(categoryGroupKeys[i]);
 
             return new GroupReportViewModel(a.Group, folderId, a.Group.ReportGroupType, totalHours);
         }).ToArray();

@@ -45,7 +45,7 @@ public class ScreenshotsSettingsController(
     [Route("")]
     public async Task SaveScreenshotsSettings(bool screenshotsEnabled, string? path, bool isPathDefault, int? daysLimitValue)
     {
-        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ViewScreenshots);
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.Administer);
         if (_appSettingsSnapshot.AuthenticationType() != "OpenIdConnect")
         {
             if (screenshotsEnabled)

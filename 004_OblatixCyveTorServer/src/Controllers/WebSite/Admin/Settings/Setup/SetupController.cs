@@ -35,12 +35,13 @@ public class SetupController(
         return _globalAppSettings.GetSnapshot().GetDeploymentContent();
     }
 
-    [HttpGet]
+    [HttpPost]
     [Route("checkUser")]
     [Authorize]
     public async Task<object> CheckUser(string clientUsername, string? clientPassword, bool updateClientPassword,
         CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.SecurityAdministration);
         try
         {
             if (string.IsNullOrEmpty(clientUsername)) return ClientValidStatus.Invalid;
@@ -78,6 +79,7 @@ public class SetupController(
     [Authorize]
     public object Post(CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.SecurityAdministration);
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorTrackerSettings.json");
         var globalSettings = _globalAppSettings.GetSnapshot().GetDeploymentContent() ?? new DeploymentFileDto();

@@ -57,7 +57,7 @@ public class SetupObsoleteController : Controller
     }
 
     [Authorize]
-    [HttpGet, Route("checkUser")]
+    [HttpPost, Route("checkUser")]
     public bool CheckUser(string clientUsername, string clientPassword, bool updateClientPassword)
     {
         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
@@ -290,14 +290,13 @@ public class SetupObsoleteController : Controller
             }
         }
 
-        // Only a non-empty incoming database password is swapped for the stored one. When the
-        // field is left blank, no Database section is built, so the saved file has no database
-        // password.
+        // Without a fresh database password, the stored one is kept, whether the field came back
+        // blank (Get never sends it) or not.
         if (!updatePassword)
         {
-            if (!string.IsNullOrEmpty(newDeploymentFile.Database?.Password))
+            if (newDeploymentFile.Database != null || oldDeploymentFile?.Database != null)
             {
-                newDeploymentFile.Database.Password = oldDeploymentFile?.Database?.Password;
+                (newDeploymentFile.Database ??= new DatabaseSettings()).Password = oldDeploymentFile?.Database?.Password;
             }
         }
 

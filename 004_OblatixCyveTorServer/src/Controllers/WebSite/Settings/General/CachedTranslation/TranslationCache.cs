@@ -44,6 +44,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.General.CachedTran
 
         public void Clear()
         {
+            using var _ = _syncRoot.LockAsync(CancellationToken.None).GetAwaiter().GetResult();
             _invoiceTranslations = new Lazy<(string Hash, ReadOnlyDictionary<string, string> Translations)>(() =>
                 BuildInvoiceTranslations(_globalAppSettings.GetSnapshot().GetInvoiceTranslations()));
             _cachedTranslationFiles.Clear();
