@@ -468,9 +468,10 @@ public class SummaryReportMailViewModelBuilderInstance
             allUsers = users.ToDictionary(u => u.UserId);
 
             var userTimelines = new HashSet<TimelineFilter>();
-            // A team report asks for the team's timelines only; without a team, every user's
-            // personal timeline is asked for, so the company-wide report covers all users.
-            if (teamId.HasValue)
+            // A team report asks for the team's timelines only; without a team (null or 0, as in
+            // the rest of the class), every user's personal timeline is asked for, so the
+            // company-wide report covers all users.
+            if (teamId.HasValue && teamId != 0)
             {
                 userTimelines.Add(new TimelineFilter(teamId: teamId.Value));
             }

@@ -456,10 +456,9 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
                 var allUsers = await _userDatabase.GetAllUsersAsync(cancellationToken).ConfigureAwait(false);
                 allUsersDictionary = allUsers.ToDictionary(a => a.UserId);
                 var allFilters = new HashSet<TimelineFilter>();
-                // With no team, the filter lists every user one by one. A teamId of 0 still takes
-                // the team branch here, even though the URL, subject and subtitle code all treat 0
-                // the same as "no team".
-                if (teamId is not null)
+                // With no team (null or 0, as in the URL, subject and subtitle code), the filter
+                // lists every user one by one.
+                if (teamId is not null and not 0)
                 {
                     allFilters.Add(new TimelineFilter(teamId.Value, null, null));
                 }

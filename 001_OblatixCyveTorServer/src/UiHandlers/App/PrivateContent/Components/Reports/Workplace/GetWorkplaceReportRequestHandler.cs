@@ -170,8 +170,9 @@ public class GetWorkplaceReportRequestHandler(DayWorkplaceSummaryReader dayWorkp
             return null;
         }
 
-        // A missing productive value, or zero for both, gives 0 instead of dividing by zero.
-        if (value1 is null || (value1 is 0 && value2 is 0))
+        // A missing productive value, or zero for both (a missing unproductive value counts as
+        // zero), gives 0 instead of dividing by zero.
+        if (value1 is null || (value1 is 0 && value2 is 0 or null))
         {
             return 0;
         }
@@ -179,6 +180,6 @@ public class GetWorkplaceReportRequestHandler(DayWorkplaceSummaryReader dayWorkp
         // Productive share of productive plus unproductive, rounded to a whole percent with
         // banker's rounding. For example, 30 and 10 give 75, while 5 and 3 give 62.5, which rounds
         // to 62.
-        return Math.Round((decimal)(value1.Value / (value1.Value + value2).GetValueOrDefault() * 100), 0);
+        return Math.Round((decimal)(value1.Value / (value1.Value + value2.GetValueOrDefault()) * 100), 0);
     }
 }
