@@ -5,8 +5,8 @@ using Microsoft.AspNetCore.Identity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Host;
+using Oblatix.CyveTor.Server.Shell;
 using Oblatix.CyveTor.Shared.Users;
-using Server.Shell;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

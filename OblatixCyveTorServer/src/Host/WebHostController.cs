@@ -5,12 +5,12 @@ using Oblatix.CyveTor.Server.Demo;
 using Oblatix.CyveTor.Server.ClientSettings;
 using Oblatix.CyveTor.Server.Hosting;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Shell;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Serviceability;
 using Microsoft.AspNetCore.DataProtection;
-using Server.Shell;
 
 namespace Oblatix.CyveTor.Server.Host
 {

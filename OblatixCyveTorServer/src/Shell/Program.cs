@@ -9,7 +9,6 @@ using Oblatix.CyveTor.Server.Host.WindowsService;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Logging.Profiling;
 using Oblatix.CyveTor.Shared.Serviceability;
-using Server.Shell;
 
 namespace Oblatix.CyveTor.Server.Shell
 {

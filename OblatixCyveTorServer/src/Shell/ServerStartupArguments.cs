@@ -1,4 +1,4 @@
-namespace Server.Shell
+namespace Oblatix.CyveTor.Server.Shell
 {
     /// <summary>
     /// The switches of the command line, in any letter case and with an optional leading '-' or

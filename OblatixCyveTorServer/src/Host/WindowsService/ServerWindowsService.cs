@@ -1,6 +1,6 @@
 using System.Runtime.Versioning;
 using System.ServiceProcess;
-using Server.Shell;
+using Oblatix.CyveTor.Server.Shell;
 
 namespace Oblatix.CyveTor.Server.Host.WindowsService
 {
