@@ -177,36 +177,36 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
         /// trend 2.0 gives "+2,0%". A null value gives null, which is how missing data reaches the
         /// template.
         /// </summary>
-        private string FormatDouble(double? a, string c, bool d = false, string e = null)
+        private string FormatDouble(double? value, string decimalSeparator, bool displaySign = false, string unit = null)
         {
-            if (!a.HasValue)
+            if (!value.HasValue)
             {
                 return null;
             }
 
-            var numberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = c };
-            var formatDouble = a.Value.ToString("0.0", numberFormatInfo);
-            if (d && a.Value > 0)
+            var numberFormatInfo = new NumberFormatInfo { NumberDecimalSeparator = decimalSeparator };
+            var formatDouble = value.Value.ToString("0.0", numberFormatInfo);
+            if (displaySign && value.Value > 0)
             {
                 formatDouble = $"+{formatDouble}";
             }
 
-            if (!string.IsNullOrEmpty(e))
+            if (!string.IsNullOrEmpty(unit))
             {
-                formatDouble += e;
+                formatDouble += unit;
             }
 
             return formatDouble;
         }
 
-        private string FormatDuration(long? a, string c, TimeSpanFormat d, bool e = false, bool f = false)
+        private string FormatDuration(long? valueInSeconds, string decimalSeparator, TimeSpanFormat format, bool displaySign = false, bool forceNonDecimalFormat = false)
         {
-            if (!a.HasValue)
+            if (!valueInSeconds.HasValue)
             {
                 return null;
             }
 
-            return new TimeSpanSeconds(a.Value).ToTimeSpanString(new FormatTimeSpanOptions(c, d, "h", e, f, false, true));
+            return new TimeSpanSeconds(valueInSeconds.Value).ToTimeSpanString(new FormatTimeSpanOptions(decimalSeparator, format, "h", displaySign, forceNonDecimalFormat, false, true));
         }
 
         /// <summary>
@@ -214,15 +214,15 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
         /// "08:30". Otherwise it uses invariant AM/PM, so 30600 gives "8:30 AM". Values of 24 hours
         /// or more wrap around in both formats.
         /// </summary>
-        private string FormatTime(long? a, bool c)
+        private string FormatTime(long? valueInSeconds, bool hourFormat24)
         {
-            if (!a.HasValue)
+            if (!valueInSeconds.HasValue)
             {
                 return null;
             }
 
-            var timeSpan = TimeSpan.FromSeconds(a.Value);
-            return c ? timeSpan.ToString(@"hh\:mm") : new DateTime(timeSpan.Ticks).ToString("h:mm tt", DateTimeFormatInfo.InvariantInfo);
+            var timeSpan = TimeSpan.FromSeconds(valueInSeconds.Value);
+            return hourFormat24 ? timeSpan.ToString(@"hh\:mm") : new DateTime(timeSpan.Ticks).ToString("h:mm tt", DateTimeFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -230,15 +230,15 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
         /// "others" line with their combined day count. For example, seven users give five named
         /// lines plus "2 &lt;others&gt; (Nd)".
         /// </summary>
-        private string[] FormatUserNoOfDays(UserNoOfDays[] a)
+        private string[] FormatUserNoOfDays(UserNoOfDays[] userNoOfDays)
         {
-            var num = 5;
-            var array = a.OrderByDescending(g => g.NoOfDays).ToArray();
-            var list = array.Take(num).Select(i => $"{i.Name} ({FormatDays(i.NoOfDays, false, true)})").ToList();
-            if (a.Length > num)
+            var noOfUsers = 5;
+            var array = userNoOfDays.OrderByDescending(g => g.NoOfDays).ToArray();
+            var list = array.Take(noOfUsers).Select(i => $"{i.Name} ({FormatDays(i.NoOfDays, false, true)})").ToList();
+            if (userNoOfDays.Length > noOfUsers)
             {
                 list.Add(
-                    $"{array.Skip(num).Count()} {_translation.Mapper.GetValueOrDefault("emailMessage.otherUsers")} ({FormatDays(array.Skip(num).Sum(r => r.NoOfDays), false, true)})");
+                    $"{array.Skip(noOfUsers).Count()} {_translation.Mapper.GetValueOrDefault("emailMessage.otherUsers")} ({FormatDays(array.Skip(noOfUsers).Sum(r => r.NoOfDays), false, true)})");
             }
 
             return list.ToArray();
@@ -249,50 +249,50 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
         /// trailing slash on the server URL is trimmed so the path has exactly one separator.
         /// teamId is appended only for a real team, not for null or 0.
         /// </summary>
-        private string GetUrl(string a, Interval<DateOnly> c, string d) =>
-            $"{d.TrimEnd('/')}/private{a}?groupBy=2&from={c.Start.ToString(_dateFormat)}&to={c.End.ToString(_dateFormat)}{(_teamId is null or 0 ? "" : $"&teamId={_teamId}")}";
+        private string GetUrl(string url, Interval<DateOnly> range, string serverUrl) =>
+            $"{serverUrl.TrimEnd('/')}/private{url}?groupBy=2&from={range.Start.ToString(_dateFormat)}&to={range.End.ToString(_dateFormat)}{(_teamId is null or 0 ? "" : $"&teamId={_teamId}")}";
 
-        private string GetAttendanceUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/attendance", a, c);
+        private string GetAttendanceUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/attendance", range, serverUrl);
 
-        private string GetOvertimeUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/overtime", a, c);
+        private string GetOvertimeUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/overtime", range, serverUrl);
 
-        private string GetStartEndUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/startEnd", a, c);
+        private string GetStartEndUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/startEnd", range, serverUrl);
 
-        private string GetDashboardUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/dashboard", a, c);
+        private string GetDashboardUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/dashboard", range, serverUrl);
 
-        private string GetUsageUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/usage", a, c);
+        private string GetUsageUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/usage", range, serverUrl);
 
-        private string GetApplicationsUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/groups/applications", a, c);
+        private string GetApplicationsUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/groups/applications", range, serverUrl);
         
-        private string GetTagsUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/drill-down-tags", a, c);
+        private string GetTagsUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/drill-down-tags", range, serverUrl);
 
-        private string GetTotalHoursUrl(Interval<DateOnly> a, string c) =>
-            GetUrl("/analytics/totalHours", a, c);
+        private string GetTotalHoursUrl(Interval<DateOnly> range, string serverUrl) =>
+            GetUrl("/analytics/totalHours", range, serverUrl);
 
         /// <summary>
         /// A null count gives null. The plural form is used for every absolute value other than 1,
         /// so 0 and -3 are plural. The short form always uses "d". In signed mode only positive
         /// values get '+', so 2 becomes "+2d" and -1 stays "-1d".
         /// </summary>
-        private string FormatDays(int? a, bool c = false, bool d = false)
+        private string FormatDays(int? number, bool displaySign = false, bool useAbbreviation = false)
         {
-            var array = d
+            var array = useAbbreviation
                 ? new string[] { "d", "d" }
                 : [$" {_translation.Mapper.GetValueOrDefault("day")}", $" {_translation.Mapper.GetValueOrDefault("days")}"];
-            if (!a.HasValue)
+            if (!number.HasValue)
             {
                 return null;
             }
 
-            var text = Math.Abs(a.Value) != 1 ? $"{a}{array[1]}" : $"{a}{array[0]}";
-            if (c && a.Value > 0)
+            var text = Math.Abs(number.Value) != 1 ? $"{number}{array[1]}" : $"{number}{array[0]}";
+            if (displaySign && number.Value > 0)
             {
                 text = "+" + text;
             }
@@ -300,25 +300,25 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             return text;
         }
 
-        private string FormatUser(int? a)
+        private string FormatUser(int? number)
         {
-            if (!a.HasValue)
+            if (!number.HasValue)
             {
                 return null;
             }
 
-            if (a == 1)
+            if (number == 1)
             {
                 return "1 " + _translation.Mapper.GetValueOrDefault("userLowercase");
             }
 
-            return a + " " + _translation.Mapper.GetValueOrDefault("usersLowercase");
+            return number + " " + _translation.Mapper.GetValueOrDefault("usersLowercase");
         }
 
-        private MailTemplatePeriodText GetPeriodName(MailPeriod a)
+        private MailTemplatePeriodText GetPeriodName(MailPeriod period)
         {
             MailTemplatePeriodText result;
-            switch (a.ReportPeriod)
+            switch (period.ReportPeriod)
             {
                 case MailReportPeriod.Daily:
                     result = new MailTemplatePeriodText
@@ -382,8 +382,7 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
         private async Task<string> GetSubjectAsync(MailPeriod period, CancellationToken cancellationToken)
         {
             var text = _translation.Mapper.GetValueOrDefault("emailMessage.summaryTitle") + " - " + GetRange(period);
-            var num = _teamId;
-            if (num is null or 0)
+            if (_teamId is null or 0)
             {
                 text += "";
             }
@@ -395,8 +394,7 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
 
             // The subject is cut to at most 512 characters, so a long team name cannot produce an
             // oversized subject.
-            var value2 = text[..Math.Min(text.Length, 512)];
-            return value2;
+            return text[..Math.Min(text.Length, 512)];
         }
 
         private string GetRange(MailPeriod period) =>
@@ -523,21 +521,21 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             // case-insensitively. For example, rows keyed by "Work, A" and "work, B" both add to
             // "Work", whose casing comes from the first row seen.
             var array = reportResult.Rows
-                .Select((a, c) => new
+                .Select((a, i) => new
                 {
                     TopTag = (Oblatix.CyveTor.Shared.Tags.TagUtil.GetAllSingleTagsInSingleCasingFromTagCombination(a.Key))[0],
-                    Duration = reportResult.TotalSeconds[c].Sum()
+                    Duration = reportResult.TotalSeconds[i].Sum()
                 })
                 .GroupBy(a => a.TopTag, StringComparer.OrdinalIgnoreCase)
                 .OrderByDescending(a => a.Sum(a => a.Duration))
                 .Select(a =>
                 {
-                    long num = a.Sum(a => a.Duration);
+                    long duration = a.Sum(a => a.Duration);
                     return new MailTemplateGroupItemViewModel
                     {
                         DisplayName = a.Key,
-                        Percentage = Convert.ToInt32((double)num / total * 100.0),
-                        DisplayValue = FormatDuration(num, _appSettingsSnapshot.GetDisplayDecimalSeparator(), _appSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat())
+                        Percentage = Convert.ToInt32((double)duration / total * 100.0),
+                        DisplayValue = FormatDuration(duration, _appSettingsSnapshot.GetDisplayDecimalSeparator(), _appSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat())
                     };
                 })
                 .Take(10)
@@ -545,57 +543,57 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             return array;
         }
 
-        private MailTemplateTableViewModel GetAttendanceDetailsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d)
+        private MailTemplateTableViewModel GetAttendanceDetailsTable(MailPeriod mailPeriod, DashboardViewModel currDashbrd, DashboardViewModel prevDashbrd)
         {
             var actualServerUrl = _appSettingsSnapshot.GetActualServerUrl();
             var displayDecimalSeparator = _appSettingsSnapshot.GetDisplayDecimalSeparator();
             var mailTemplateTableViewModel = new MailTemplateTableViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("attendance.title"),
-                TitleUrl = GetAttendanceUrl(a.Current, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetAttendanceUrl(mailPeriod.Current, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Order = 1
             };
             var array = new MailTemplateTableRowViewModel[3];
             array[0] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("attendance.userAttendance"),
-                Current = FormatDouble(c.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
-                CurrentUrl = GetAttendanceUrl(a.Current, actualServerUrl),
-                Previous = FormatDouble(d.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
-                PreviousUrl = GetAttendanceUrl(a.Previous, actualServerUrl),
-                Trend = FormatDouble(c.PercentWorkdaysWorked - d.PercentWorkdaysWorked, displayDecimalSeparator, true, "%"),
-                TrendOk = c.PercentWorkdaysWorked - d.PercentWorkdaysWorked >= 0
+                Current = FormatDouble(currDashbrd.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
+                CurrentUrl = GetAttendanceUrl(mailPeriod.Current, actualServerUrl),
+                Previous = FormatDouble(prevDashbrd.PercentWorkdaysWorked, displayDecimalSeparator, false, "%"),
+                PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = FormatDouble(currDashbrd.PercentWorkdaysWorked - prevDashbrd.PercentWorkdaysWorked, displayDecimalSeparator, true, "%"),
+                TrendOk = currDashbrd.PercentWorkdaysWorked - prevDashbrd.PercentWorkdaysWorked >= 0
             };
             array[1] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("attendance.totalWorkdays"),
-                Current = c.PercentWorkdaysWorked != null ? FormatDays(c.NoOfWorkDaysWorked, false, true) : null,
-                CurrentUrl = GetAttendanceUrl(a.Current, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked != null ? FormatDays(d.NoOfWorkDaysWorked, false, true) : null,
-                PreviousUrl = GetAttendanceUrl(a.Previous, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDays(currDashbrd.NoOfWorkDaysWorked, false, true) : null,
+                CurrentUrl = GetAttendanceUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDays(prevDashbrd.NoOfWorkDaysWorked, false, true) : null,
+                PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                     ? null
-                    : FormatDays(c.NoOfWorkDaysWorked - d.NoOfWorkDaysWorked, true, true),
-                TrendOk = c.NoOfWorkDaysWorked - d.NoOfWorkDaysWorked >= 0
+                    : FormatDays(currDashbrd.NoOfWorkDaysWorked - prevDashbrd.NoOfWorkDaysWorked, true, true),
+                TrendOk = currDashbrd.NoOfWorkDaysWorked - prevDashbrd.NoOfWorkDaysWorked >= 0
             };
             array[2] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("attendance.absentWorkdays"),
-                Current = c.PercentWorkdaysWorked != null ? FormatDays(c.NoOfWorkDaysNotWorked, false, true) : null,
-                CurrentUrl = GetAttendanceUrl(a.Current, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked != null ? FormatDays(d.NoOfWorkDaysNotWorked, false, true) : null,
-                PreviousUrl = GetAttendanceUrl(a.Previous, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDays(currDashbrd.NoOfWorkDaysNotWorked, false, true) : null,
+                CurrentUrl = GetAttendanceUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDays(prevDashbrd.NoOfWorkDaysNotWorked, false, true) : null,
+                PreviousUrl = GetAttendanceUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                     ? null
-                    : FormatDays(c.NoOfWorkDaysNotWorked - d.NoOfWorkDaysNotWorked, true, true),
-                TrendOk = c.NoOfWorkDaysNotWorked - d.NoOfWorkDaysNotWorked <= 0
+                    : FormatDays(currDashbrd.NoOfWorkDaysNotWorked - prevDashbrd.NoOfWorkDaysNotWorked, true, true),
+                TrendOk = currDashbrd.NoOfWorkDaysNotWorked - prevDashbrd.NoOfWorkDaysNotWorked <= 0
             };
             mailTemplateTableViewModel.Rows = array;
             return mailTemplateTableViewModel;
         }
 
-        private MailTemplateTableViewModel GetWorktimeDetailsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d)
+        private MailTemplateTableViewModel GetWorktimeDetailsTable(MailPeriod mailPeriod, DashboardViewModel currDashbrd, DashboardViewModel prevDashbrd)
         {
             var actualServerUrl = _appSettingsSnapshot.GetActualServerUrl();
             var displayDecimalSeparator = _appSettingsSnapshot.GetDisplayDecimalSeparator();
@@ -605,59 +603,58 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
                 new MailTemplateTableRowViewModel
                 {
                     Title = _translation.Mapper.GetValueOrDefault("emailMessage.totalWorkHours"),
-                    Current = c.PercentWorkdaysWorked != null ? FormatDuration(c.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
-                    CurrentUrl = GetTotalHoursUrl(a.Current, actualServerUrl),
-                    Previous = d.PercentWorkdaysWorked != null ? FormatDuration(d.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
-                    PreviousUrl = GetTotalHoursUrl(a.Previous, actualServerUrl),
-                    Trend = c.PercentWorkdaysWorked != null && d.PercentWorkdaysWorked != null
-                        ? FormatDuration(c.ActualWorkTime - d.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true)
+                    Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDuration(currDashbrd.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
+                    CurrentUrl = GetTotalHoursUrl(mailPeriod.Current, actualServerUrl),
+                    Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDuration(prevDashbrd.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
+                    PreviousUrl = GetTotalHoursUrl(mailPeriod.Previous, actualServerUrl),
+                    Trend = currDashbrd.PercentWorkdaysWorked != null && prevDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDuration(currDashbrd.ActualWorkTime - prevDashbrd.ActualWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true)
                         : null,
-                    TrendOk = c.ActualWorkTime - d.ActualWorkTime >= 0,
+                    TrendOk = currDashbrd.ActualWorkTime - prevDashbrd.ActualWorkTime >= 0,
                     Order = 2
                 }
             };
-            var list2 = list;
             if (_appSettingsSnapshot.GetWorkTimeExpectedWorkHours().Enabled)
             {
-                list2.AddRange(new[]
+                list.AddRange(new[]
                 {
                     new MailTemplateTableRowViewModel
                     {
                         Title = _translation.Mapper.GetValueOrDefault("overtime.title") + " %",
-                        Current = c.PercentWorkdaysWorked == null ? null : FormatDouble(c.PercentHoursWorked - 100.0, displayDecimalSeparator, true, "%"),
-                        CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked == null ? null : FormatDouble(d.PercentHoursWorked - 100.0, displayDecimalSeparator, true, "%"),
-                        PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                        Current = currDashbrd.PercentWorkdaysWorked == null ? null : FormatDouble(currDashbrd.PercentHoursWorked - 100.0, displayDecimalSeparator, true, "%"),
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                        Previous = prevDashbrd.PercentWorkdaysWorked == null ? null : FormatDouble(prevDashbrd.PercentHoursWorked - 100.0, displayDecimalSeparator, true, "%"),
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                        Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                             ? null
-                            : FormatDouble(c.PercentHoursWorked - d.PercentHoursWorked, displayDecimalSeparator, true, "%"),
-                        TrendOk = c.PercentHoursWorked - d.PercentHoursWorked >= 0.0,
+                            : FormatDouble(currDashbrd.PercentHoursWorked - prevDashbrd.PercentHoursWorked, displayDecimalSeparator, true, "%"),
+                        TrendOk = currDashbrd.PercentHoursWorked - prevDashbrd.PercentHoursWorked >= 0.0,
                         Order = 0
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = _translation.Mapper.GetValueOrDefault("overtime.totalOvertime"),
-                        Current = c.PercentWorkdaysWorked != null ? FormatDuration(c.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true) : null,
-                        CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked != null ? FormatDuration(d.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true) : null,
-                        PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                        Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDuration(currDashbrd.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true) : null,
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                        Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDuration(prevDashbrd.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true) : null,
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                        Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                             ? null
-                            : FormatDuration(c.Overtime - d.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true),
-                        TrendOk = c.Overtime - d.Overtime >= 0,
+                            : FormatDuration(currDashbrd.Overtime - prevDashbrd.Overtime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true),
+                        TrendOk = currDashbrd.Overtime - prevDashbrd.Overtime >= 0,
                         Order = 1
                     },
                     new MailTemplateTableRowViewModel
                     {
                         Title = _translation.Mapper.GetValueOrDefault("emailMessage.expectedWorkHours"),
-                        Current = c.PercentWorkdaysWorked != null ? FormatDuration(c.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
-                        CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                        Previous = d.PercentWorkdaysWorked != null ? FormatDuration(d.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
-                        PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                        Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                        Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDuration(currDashbrd.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
+                        CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                        Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDuration(prevDashbrd.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat) : null,
+                        PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                        Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                             ? null
-                            : FormatDuration(c.RequiredWorkTime - d.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true),
-                        TrendOk = c.RequiredWorkTime - d.RequiredWorkTime >= 0,
+                            : FormatDuration(currDashbrd.RequiredWorkTime - prevDashbrd.RequiredWorkTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true),
+                        TrendOk = currDashbrd.RequiredWorkTime - prevDashbrd.RequiredWorkTime >= 0,
                         Order = 3
                     }
                 });
@@ -666,15 +663,15 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             var result = new MailTemplateTableViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.worktime"),
-                TitleUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                Period = GetPeriodName(a),
-                Rows = list2.OrderBy(row => row.Order).ToArray(),
+                TitleUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
+                Rows = list.OrderBy(row => row.Order).ToArray(),
                 Order = 2
             };
             return result;
         }
 
-        private MailTemplateTableViewModel GetWorktimeAlertsTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d, bool e)
+        private MailTemplateTableViewModel GetWorktimeAlertsTable(MailPeriod mailPeriod, DashboardViewModel currDashbrd, DashboardViewModel prevDashbrd, bool multipleUsers)
         {
             var list = new List<MailTemplateTableRowViewModel>();
             var requiredPresenceSettings = _appSettingsSnapshot.GetWorkTimeRequiredPresence();
@@ -684,7 +681,6 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             var displayHour24Format = _appSettingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.H24;
             if (expectedWorkHoursSettings.Enabled)
             {
-                var list2 = list;
                 var mailTemplateTableRowViewModel = new MailTemplateTableRowViewModel
                 {
                     Title = _translation.Mapper.GetValueOrDefault("overview.worktimeLessThanExpected"),
@@ -692,32 +688,31 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
                         ? _translation.Mapper.GetValueOrDefault("dashboard.expected")?.ToUpper() + ": " + FormatDuration(
                             (long)WorkTimeSettingsExtensions.ExpectedWorkHoursToSeconds(expectedWorkHoursSettings.Hours), displayDecimalSeparator, _appSettingsSnapshot.GetDisplayStatisticsTimeSpanFormat())
                         : null,
-                    Current = c.PercentWorkdaysWorked != null
-                        ? FormatDays(c.NoOfWorkedLessThanRequiredTimeDays) + (e
-                            ? $" ({FormatUser(c.NoOfWorkedLessThanRequiredTimeUsers)})"
+                    Current = currDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(currDashbrd.NoOfWorkedLessThanRequiredTimeDays) + (multipleUsers
+                            ? $" ({FormatUser(currDashbrd.NoOfWorkedLessThanRequiredTimeUsers)})"
                             : "")
                         : null,
-                    CurrentSubInfo = e ? FormatUserNoOfDays(c.WorkedLessThanRequiredTimeDaysByUsers) : null,
-                    CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                    Previous = d.PercentWorkdaysWorked != null
-                        ? FormatDays(d.NoOfWorkedLessThanRequiredTimeDays) + (e
-                            ? $" ({FormatUser(d.NoOfWorkedLessThanRequiredTimeUsers)})"
+                    CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(currDashbrd.WorkedLessThanRequiredTimeDaysByUsers) : null,
+                    CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                    Previous = prevDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(prevDashbrd.NoOfWorkedLessThanRequiredTimeDays) + (multipleUsers
+                            ? $" ({FormatUser(prevDashbrd.NoOfWorkedLessThanRequiredTimeUsers)})"
                             : "")
                         : null,
-                    PreviousSubInfo = e ? FormatUserNoOfDays(d.WorkedLessThanRequiredTimeDaysByUsers) : null,
-                    PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                    Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                    PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(prevDashbrd.WorkedLessThanRequiredTimeDaysByUsers) : null,
+                    PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                    Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                         ? null
-                        : FormatDays(c.NoOfWorkedLessThanRequiredTimeDays - d.NoOfWorkedLessThanRequiredTimeDays, true, true),
-                    TrendOk = c.NoOfWorkedLessThanRequiredTimeDays - d.NoOfWorkedLessThanRequiredTimeDays <= 0,
+                        : FormatDays(currDashbrd.NoOfWorkedLessThanRequiredTimeDays - prevDashbrd.NoOfWorkedLessThanRequiredTimeDays, true, true),
+                    TrendOk = currDashbrd.NoOfWorkedLessThanRequiredTimeDays - prevDashbrd.NoOfWorkedLessThanRequiredTimeDays <= 0,
                     AlignVertical = true
                 };
-                list2.Add(mailTemplateTableRowViewModel);
+                list.Add(mailTemplateTableRowViewModel);
             }
 
             if (requiredPresenceSettings.Enabled)
             {
-                var list3 = list;
                 var array = new MailTemplateTableRowViewModel[2];
                 array[0] = new MailTemplateTableRowViewModel
                 {
@@ -725,24 +720,24 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
                     Subtitle = _appSettingsSnapshot.CanUpdateWorkTimeCustomWorkTime() || _appSettingsSnapshot.GetWorkTimeCustomWorkTime().Count == 0
                         ? _translation.Mapper.GetValueOrDefault("dashboard.expected")?.ToUpper() + ": " + FormatTime((long)requiredPresenceSettings.StartTimeOfDay.TotalSeconds, displayHour24Format)
                         : null,
-                    Current = c.PercentWorkdaysWorked != null
-                        ? FormatDays(c.NoOfLateArrivalDays) + (e
-                            ? $" ({FormatUser(c.NoOfLateArrivalUsers)})"
+                    Current = currDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(currDashbrd.NoOfLateArrivalDays) + (multipleUsers
+                            ? $" ({FormatUser(currDashbrd.NoOfLateArrivalUsers)})"
                             : "")
                         : null,
-                    CurrentSubInfo = e ? FormatUserNoOfDays(c.LateArrivalDaysByUsers) : null,
-                    CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                    Previous = d.PercentWorkdaysWorked != null
-                        ? FormatDays(d.NoOfLateArrivalDays) + (e
-                            ? $" ({FormatUser(d.NoOfLateArrivalUsers)})"
+                    CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(currDashbrd.LateArrivalDaysByUsers) : null,
+                    CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                    Previous = prevDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(prevDashbrd.NoOfLateArrivalDays) + (multipleUsers
+                            ? $" ({FormatUser(prevDashbrd.NoOfLateArrivalUsers)})"
                             : "")
                         : null,
-                    PreviousSubInfo = e ? FormatUserNoOfDays(d.LateArrivalDaysByUsers) : null,
-                    PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                    Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                    PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(prevDashbrd.LateArrivalDaysByUsers) : null,
+                    PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                    Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                         ? null
-                        : FormatDays(c.NoOfLateArrivalDays - d.NoOfLateArrivalDays, true, true),
-                    TrendOk = c.NoOfLateArrivalDays - d.NoOfLateArrivalDays <= 0,
+                        : FormatDays(currDashbrd.NoOfLateArrivalDays - prevDashbrd.NoOfLateArrivalDays, true, true),
+                    TrendOk = currDashbrd.NoOfLateArrivalDays - prevDashbrd.NoOfLateArrivalDays <= 0,
                     AlignVertical = true
                 };
                 array[1] = new MailTemplateTableRowViewModel
@@ -751,39 +746,39 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
                     Subtitle = _appSettingsSnapshot.CanUpdateWorkTimeCustomWorkTime() || _appSettingsSnapshot.GetWorkTimeCustomWorkTime().Count == 0
                         ? _translation.Mapper.GetValueOrDefault("dashboard.expected")?.ToUpper() + ": " + FormatTime((long)requiredPresenceSettings.EndTimeOfDay.TotalSeconds, displayHour24Format)
                         : null,
-                    Current = c.PercentWorkdaysWorked != null
-                        ? FormatDays(c.NoOfEarlyLeaveDays) + (e
-                            ? $" ({FormatUser(c.NoOfEarlyLeaveUsers)})"
+                    Current = currDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(currDashbrd.NoOfEarlyLeaveDays) + (multipleUsers
+                            ? $" ({FormatUser(currDashbrd.NoOfEarlyLeaveUsers)})"
                             : "")
                         : null,
-                    CurrentSubInfo = e ? FormatUserNoOfDays(c.EarlyLeaveDaysByUsers) : null,
-                    CurrentUrl = GetOvertimeUrl(a.Current, actualServerUrl),
-                    Previous = d.PercentWorkdaysWorked != null
-                        ? FormatDays(d.NoOfEarlyLeaveDays) + (e
-                            ? $" ({FormatUser(d.NoOfEarlyLeaveUsers)})"
+                    CurrentSubInfo = multipleUsers ? FormatUserNoOfDays(currDashbrd.EarlyLeaveDaysByUsers) : null,
+                    CurrentUrl = GetOvertimeUrl(mailPeriod.Current, actualServerUrl),
+                    Previous = prevDashbrd.PercentWorkdaysWorked != null
+                        ? FormatDays(prevDashbrd.NoOfEarlyLeaveDays) + (multipleUsers
+                            ? $" ({FormatUser(prevDashbrd.NoOfEarlyLeaveUsers)})"
                             : "")
                         : null,
-                    PreviousSubInfo = e ? FormatUserNoOfDays(d.EarlyLeaveDaysByUsers) : null,
-                    PreviousUrl = GetOvertimeUrl(a.Previous, actualServerUrl),
-                    Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null ? null : FormatDays(c.NoOfEarlyLeaveDays - d.NoOfEarlyLeaveDays, true, true),
-                    TrendOk = c.NoOfEarlyLeaveDays - d.NoOfEarlyLeaveDays <= 0,
+                    PreviousSubInfo = multipleUsers ? FormatUserNoOfDays(prevDashbrd.EarlyLeaveDaysByUsers) : null,
+                    PreviousUrl = GetOvertimeUrl(mailPeriod.Previous, actualServerUrl),
+                    Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null ? null : FormatDays(currDashbrd.NoOfEarlyLeaveDays - prevDashbrd.NoOfEarlyLeaveDays, true, true),
+                    TrendOk = currDashbrd.NoOfEarlyLeaveDays - prevDashbrd.NoOfEarlyLeaveDays <= 0,
                     AlignVertical = true
                 };
-                list3.AddRange(array);
+                list.AddRange(array);
             }
 
             var result = new MailTemplateTableViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("alerts.workTimeAlerts"),
-                TitleUrl = GetDashboardUrl(a.Current, _appSettingsSnapshot.GetActualServerUrl()),
-                Period = GetPeriodName(a),
+                TitleUrl = GetDashboardUrl(mailPeriod.Current, _appSettingsSnapshot.GetActualServerUrl()),
+                Period = GetPeriodName(mailPeriod),
                 Rows = list.ToArray(),
                 Order = 3
             };
             return result;
         }
 
-        private MailTemplateTableViewModel GetAverageWorkdayTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d)
+        private MailTemplateTableViewModel GetAverageWorkdayTable(MailPeriod mailPeriod, DashboardViewModel currDashbrd, DashboardViewModel prevDashbrd)
         {
             var actualServerUrl = _appSettingsSnapshot.GetActualServerUrl();
             var displayHour24Format = _appSettingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.H24;
@@ -792,82 +787,82 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             var mailTemplateTableViewModel = new MailTemplateTableViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("startEnd.avgWorkTime"),
-                TitleUrl = GetDashboardUrl(a.Current, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetDashboardUrl(mailPeriod.Current, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Order = 4
             };
             var array = new MailTemplateTableRowViewModel[6];
             array[0] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("startEnd.avgStartTime"),
-                Current = FormatTime(c.AvgStartTime, displayHour24Format),
-                CurrentUrl = GetStartEndUrl(a.Current, actualServerUrl),
-                Previous = FormatTime(d.AvgStartTime, displayHour24Format),
-                PreviousUrl = GetStartEndUrl(a.Previous, actualServerUrl),
-                Trend = FormatDuration(c.AvgStartTime - d.AvgStartTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
-                TrendOk = c.AvgStartTime - d.AvgStartTime <= 0
+                Current = FormatTime(currDashbrd.AvgStartTime, displayHour24Format),
+                CurrentUrl = GetStartEndUrl(mailPeriod.Current, actualServerUrl),
+                Previous = FormatTime(prevDashbrd.AvgStartTime, displayHour24Format),
+                PreviousUrl = GetStartEndUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = FormatDuration(currDashbrd.AvgStartTime - prevDashbrd.AvgStartTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
+                TrendOk = currDashbrd.AvgStartTime - prevDashbrd.AvgStartTime <= 0
             };
             array[1] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("startEnd.avgEndTime"),
-                Current = FormatTime(c.AvgEndTime, displayHour24Format),
-                CurrentUrl = GetStartEndUrl(a.Current, actualServerUrl),
-                Previous = FormatTime(d.AvgEndTime, displayHour24Format),
-                PreviousUrl = GetStartEndUrl(a.Previous, actualServerUrl),
-                Trend = FormatDuration(c.AvgEndTime - d.AvgEndTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
-                TrendOk = c.AvgEndTime - d.AvgEndTime >= 0
+                Current = FormatTime(currDashbrd.AvgEndTime, displayHour24Format),
+                CurrentUrl = GetStartEndUrl(mailPeriod.Current, actualServerUrl),
+                Previous = FormatTime(prevDashbrd.AvgEndTime, displayHour24Format),
+                PreviousUrl = GetStartEndUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = FormatDuration(currDashbrd.AvgEndTime - prevDashbrd.AvgEndTime, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
+                TrendOk = currDashbrd.AvgEndTime - prevDashbrd.AvgEndTime >= 0
             };
             array[2] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("startEnd.avgWorkTime"),
-                Current = FormatDuration(c.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true),
-                CurrentUrl = GetStartEndUrl(a.Current, actualServerUrl),
-                Previous = FormatDuration(d.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true),
-                PreviousUrl = GetStartEndUrl(a.Previous, actualServerUrl),
-                Trend = FormatDuration(c.AvgDuration - d.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
-                TrendOk = c.AvgDuration - d.AvgDuration >= 0
+                Current = FormatDuration(currDashbrd.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true),
+                CurrentUrl = GetStartEndUrl(mailPeriod.Current, actualServerUrl),
+                Previous = FormatDuration(prevDashbrd.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true),
+                PreviousUrl = GetStartEndUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = FormatDuration(currDashbrd.AvgDuration - prevDashbrd.AvgDuration, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
+                TrendOk = currDashbrd.AvgDuration - prevDashbrd.AvgDuration >= 0
             };
             array[3] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("usage.avgActive"),
-                Current = c.PercentWorkdaysWorked != null ? FormatDuration(c.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
-                CurrentUrl = GetUsageUrl(a.Current, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked != null ? FormatDuration(d.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
-                PreviousUrl = GetUsageUrl(a.Previous, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDuration(currDashbrd.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
+                CurrentUrl = GetUsageUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDuration(prevDashbrd.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
+                PreviousUrl = GetUsageUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                     ? null
-                    : FormatDuration(c.AvgActive - d.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
-                TrendOk = c.AvgActive - d.AvgActive >= 0
+                    : FormatDuration(currDashbrd.AvgActive - prevDashbrd.AvgActive, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
+                TrendOk = currDashbrd.AvgActive - prevDashbrd.AvgActive >= 0
             };
             array[4] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("usage.avgAway"),
-                Current = c.PercentWorkdaysWorked != null ? FormatDuration(c.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
-                CurrentUrl = GetUsageUrl(a.Current, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked != null ? FormatDuration(d.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
-                PreviousUrl = GetUsageUrl(a.Previous, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDuration(currDashbrd.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
+                CurrentUrl = GetUsageUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDuration(prevDashbrd.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, false, true) : null,
+                PreviousUrl = GetUsageUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                     ? null
-                    : FormatDuration(c.AvgAway - d.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
-                TrendOk = c.AvgAway - d.AvgAway <= 0
+                    : FormatDuration(currDashbrd.AvgAway - prevDashbrd.AvgAway, displayDecimalSeparator, displayStatisticsTimeSpanFormat, true, true),
+                TrendOk = currDashbrd.AvgAway - prevDashbrd.AvgAway <= 0
             };
             array[5] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("usage.avgInterruptions"),
-                Current = c.PercentWorkdaysWorked != null ? FormatDouble(c.AvgNoOfInteruptions, displayDecimalSeparator) : null,
-                CurrentUrl = GetUsageUrl(a.Current, actualServerUrl),
-                Previous = d.PercentWorkdaysWorked != null ? FormatDouble(d.AvgNoOfInteruptions, displayDecimalSeparator) : null,
-                PreviousUrl = GetUsageUrl(a.Previous, actualServerUrl),
-                Trend = c.PercentWorkdaysWorked == null || d.PercentWorkdaysWorked == null
+                Current = currDashbrd.PercentWorkdaysWorked != null ? FormatDouble(currDashbrd.AvgNoOfInteruptions, displayDecimalSeparator) : null,
+                CurrentUrl = GetUsageUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.PercentWorkdaysWorked != null ? FormatDouble(prevDashbrd.AvgNoOfInteruptions, displayDecimalSeparator) : null,
+                PreviousUrl = GetUsageUrl(mailPeriod.Previous, actualServerUrl),
+                Trend = currDashbrd.PercentWorkdaysWorked == null || prevDashbrd.PercentWorkdaysWorked == null
                     ? null
-                    : FormatDouble(c.AvgNoOfInteruptions - d.AvgNoOfInteruptions, displayDecimalSeparator, true),
-                TrendOk = c.AvgNoOfInteruptions - d.AvgNoOfInteruptions <= 0
+                    : FormatDouble(currDashbrd.AvgNoOfInteruptions - prevDashbrd.AvgNoOfInteruptions, displayDecimalSeparator, true),
+                TrendOk = currDashbrd.AvgNoOfInteruptions - prevDashbrd.AvgNoOfInteruptions <= 0
             };
             mailTemplateTableViewModel.Rows = array;
             return mailTemplateTableViewModel;
         }
 
-        private MailTemplateTableViewModel GetTopAchieversTable(MailPeriod a, DashboardViewModel c, DashboardViewModel d)
+        private MailTemplateTableViewModel GetTopAchieversTable(MailPeriod mailPeriod, DashboardViewModel currDashbrd, DashboardViewModel prevDashbrd)
         {
             var actualServerUrl = _appSettingsSnapshot.GetActualServerUrl();
             var displayHour24Format = _appSettingsSnapshot.GetDisplayHourFormat() == DisplayHourFormat.H24;
@@ -877,50 +872,50 @@ namespace Oblatix.CyveTor.Server.Mailing.SummaryReportMail
             {
                 TrendEnabled = false,
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.topAchivers"),
-                TitleUrl = GetDashboardUrl(a.Current, actualServerUrl),
-                Period = GetPeriodName(a),
+                TitleUrl = GetDashboardUrl(mailPeriod.Current, actualServerUrl),
+                Period = GetPeriodName(mailPeriod),
                 Order = 5
             };
             var array = new MailTemplateTableRowViewModel[4];
             array[0] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.mostOnTheJob"),
-                Current = c.MostOnTheJob?.Name,
-                CurrentSubInfo = new string[] { FormatDuration(c.MostOnTheJob?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
-                CurrentUrl = GetTotalHoursUrl(a.Current, actualServerUrl),
-                Previous = d.MostOnTheJob?.Name,
-                PreviousSubInfo = new string[] { FormatDuration(d.MostOnTheJob?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
-                PreviousUrl = GetTotalHoursUrl(a.Previous, actualServerUrl)
+                Current = currDashbrd.MostOnTheJob?.Name,
+                CurrentSubInfo = new string[] { FormatDuration(currDashbrd.MostOnTheJob?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
+                CurrentUrl = GetTotalHoursUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.MostOnTheJob?.Name,
+                PreviousSubInfo = new string[] { FormatDuration(prevDashbrd.MostOnTheJob?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
+                PreviousUrl = GetTotalHoursUrl(mailPeriod.Previous, actualServerUrl)
             };
             array[1] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.leastIdle"),
-                Current = c.LeastAway?.Name,
-                CurrentSubInfo = new string[] { FormatDuration(c.LeastAway?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
-                CurrentUrl = GetUsageUrl(a.Current, actualServerUrl),
-                Previous = d.LeastAway?.Name,
-                PreviousSubInfo = new string[] { FormatDuration(d.LeastAway?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
-                PreviousUrl = GetUsageUrl(a.Previous, actualServerUrl)
+                Current = currDashbrd.LeastAway?.Name,
+                CurrentSubInfo = new string[] { FormatDuration(currDashbrd.LeastAway?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
+                CurrentUrl = GetUsageUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.LeastAway?.Name,
+                PreviousSubInfo = new string[] { FormatDuration(prevDashbrd.LeastAway?.Value, displayDecimalSeparator, displayStatisticsTimeSpanFormat) },
+                PreviousUrl = GetUsageUrl(mailPeriod.Previous, actualServerUrl)
             };
             array[2] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.earliestPerson"),
-                Current = c.EarliestPerson?.Name,
-                CurrentSubInfo = new string[] { FormatTime(c.EarliestPerson?.Value, displayHour24Format) },
-                CurrentUrl = GetStartEndUrl(a.Current, actualServerUrl),
-                Previous = d.EarliestPerson?.Name,
-                PreviousSubInfo = new string[] { FormatTime(d.EarliestPerson?.Value, displayHour24Format) },
-                PreviousUrl = GetStartEndUrl(a.Previous, actualServerUrl)
+                Current = currDashbrd.EarliestPerson?.Name,
+                CurrentSubInfo = new string[] { FormatTime(currDashbrd.EarliestPerson?.Value, displayHour24Format) },
+                CurrentUrl = GetStartEndUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.EarliestPerson?.Name,
+                PreviousSubInfo = new string[] { FormatTime(prevDashbrd.EarliestPerson?.Value, displayHour24Format) },
+                PreviousUrl = GetStartEndUrl(mailPeriod.Previous, actualServerUrl)
             };
             array[3] = new MailTemplateTableRowViewModel
             {
                 Title = _translation.Mapper.GetValueOrDefault("dashboard.latestToGoHome"),
-                Current = c.LatestToGoHome?.Name,
-                CurrentSubInfo = new string[] { FormatTime(c.LatestToGoHome?.Value, displayHour24Format) },
-                CurrentUrl = GetStartEndUrl(a.Current, actualServerUrl),
-                Previous = d.LatestToGoHome?.Name,
-                PreviousSubInfo = new string[] { FormatTime(d.LatestToGoHome?.Value, displayHour24Format) },
-                PreviousUrl = GetStartEndUrl(a.Previous, actualServerUrl)
+                Current = currDashbrd.LatestToGoHome?.Name,
+                CurrentSubInfo = new string[] { FormatTime(currDashbrd.LatestToGoHome?.Value, displayHour24Format) },
+                CurrentUrl = GetStartEndUrl(mailPeriod.Current, actualServerUrl),
+                Previous = prevDashbrd.LatestToGoHome?.Name,
+                PreviousSubInfo = new string[] { FormatTime(prevDashbrd.LatestToGoHome?.Value, displayHour24Format) },
+                PreviousUrl = GetStartEndUrl(mailPeriod.Previous, actualServerUrl)
             };
             mailTemplateTableViewModel.Rows = array;
             return mailTemplateTableViewModel;
