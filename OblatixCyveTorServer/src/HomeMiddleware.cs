@@ -37,12 +37,10 @@ namespace Oblatix.CyveTor.Server
                     // served the V3 resource.
                     if (request.ApiVersion == 2)
                     {
-                        var result = new ObjectResult(HomeResource.Create(uris));
-                        return context.WriteResultAsync(result);
+                        return context.WriteResultAsync(new ObjectResult(HomeResource.Create(uris)));
                     }
 
-                    var result3 = new ObjectResult(V3HomeResource.Create(uris));
-                    return context.WriteResultAsync(result3);
+                    return context.WriteResultAsync(new ObjectResult(V3HomeResource.Create(uris)));
                 }
             }
 

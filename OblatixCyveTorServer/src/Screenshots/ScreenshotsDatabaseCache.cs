@@ -30,8 +30,7 @@ namespace Oblatix.CyveTor.Server.Screenshots
             // the cached timestamp differs from the one supplied.
             if (document == null || timestamp == null || document.Timestamp != timestamp.Timestamp)
             {
-                var loadedDocument = await getDocumentFunc(documentId, cancellationToken).ConfigureAwait(false);
-                document = loadedDocument;
+                document = await getDocumentFunc(documentId, cancellationToken).ConfigureAwait(false);
 
                 if (document != null)
                 {

@@ -34,12 +34,12 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
     public static int? GetRequiredPresenceFromForUser(int userId, Dictionary<int, Tuple<int, int>> expectedPresenceByUser)
     {
-      return expectedPresenceByUser.TryGetValue(userId, out var requiredPresence) ? requiredPresence.Item1 : (int?) null;
+      return expectedPresenceByUser.TryGetValue(userId, out var requiredPresence) ? requiredPresence.Item1 : null;
     }
 
     public static int? GetRequiredPresenceToForUser(int userId, Dictionary<int, Tuple<int, int>> expectedPresenceByUser)
     {
-      return expectedPresenceByUser.TryGetValue(userId, out var requiredPresence) ? requiredPresence.Item2 : (int?) null;
+      return expectedPresenceByUser.TryGetValue(userId, out var requiredPresence) ? requiredPresence.Item2 : null;
     }
 
     public static Dictionary<int, int> GetExpectedWorkHoursByUser(IGlobalAppSettingsSnapshot settingsSnapshot)

@@ -48,11 +48,9 @@ namespace Oblatix.CyveTor.Server.Handlers.WebSite
 
             var data = _globalAppSettings.GetSnapshot().GetDeploymentContent();
 
-            var resultData = data;
-
             data?.ResetPassword(true);
 
-            return resultData;
+            return data;
         }
 
         [HttpPost("checkUser")]

@@ -106,9 +106,8 @@ public class AttendanceDetailsViewModelItem
         // Rows cover every day in the range, weekends and work-free days included, with one user
         // entry per group in each row.
         var reportRangeAllDays = rangeService.GetAllDays(fromDate, toDate);
-        return reportRangeAllDays.Select(a =>
+        return reportRangeAllDays.Select(day =>
         {
-            var day = a;
             return new AttendanceDetailsViewModelItem
             {
                 Date = day,
@@ -120,10 +119,9 @@ public class AttendanceDetailsViewModelItem
     }
     private static AttendanceUserViewModel CreateAttendanceUser(int minActiveTimeInSeconds, ActiveDaysGroupViewModel f, DateTime currentDay)
     {
-        var date = currentDay;
         // SingleOrDefault throws if a group has two entries for the same day, so the report must
         // give at most one per day.
-        var dayActivity = f.ActiveDays.SingleOrDefault(f => f.Day.StartDateTime() == date);
+        var dayActivity = f.ActiveDays.SingleOrDefault(f => f.Day.StartDateTime() == currentDay);
         // With no activity, a day counts as absent only between the first activity date and today.
         // Earlier days, future days and groups with no first activity date are Unknown.
         if (dayActivity == null)
@@ -131,7 +129,7 @@ public class AttendanceDetailsViewModelItem
             return new AttendanceUserViewModel()
             {
                 DisplayName = f.GroupName,
-                AttendanceStatus = f.FirstActivityDate <= date && date <= DateTime.Today ? AttendanceStatus.Absent : AttendanceStatus.Unknown,
+                AttendanceStatus = f.FirstActivityDate <= currentDay && currentDay <= DateTime.Today ? AttendanceStatus.Absent : AttendanceStatus.Unknown,
                 IsOverLimit = false,
                 IsUnderLimit = false
             };

@@ -32,9 +32,9 @@ public class ServerFoldersController : Controller
     private readonly ICategoryDatabase _categoryDatabase;
     private readonly IAuthorizer _authorizer;
 
-    public ServerFoldersController(ICategoryDatabase CategoryDatabase, IAuthorizer authorizer)
+    public ServerFoldersController(ICategoryDatabase categoryDatabase, IAuthorizer authorizer)
     {
-        _categoryDatabase = CategoryDatabase;
+        _categoryDatabase = categoryDatabase;
         _authorizer = authorizer;
     }
 

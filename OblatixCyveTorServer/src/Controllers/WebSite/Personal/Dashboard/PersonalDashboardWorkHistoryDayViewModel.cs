@@ -44,7 +44,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Personal.Dashboard
         private PersonalDashboardWorkHistoryType? GetWorkHistoryType()
         {
             if (IsWeekend || IsWorkFreeDay)
-                return WorkTime <= 0 ? (PersonalDashboardWorkHistoryType?)null : PersonalDashboardWorkHistoryType.Ok;
+                return WorkTime <= 0 ? null : PersonalDashboardWorkHistoryType.Ok;
 
             // A working weekday with no recorded time counts as absence, whatever the expected
             // hours are.

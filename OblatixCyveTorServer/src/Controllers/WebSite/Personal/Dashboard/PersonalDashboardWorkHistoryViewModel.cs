@@ -56,9 +56,8 @@ public class PersonalDashboardWorkHistoryViewModel
 
 		var days = fromDate.Through(toDate).ToArray();
 
-		var dayViewModels = days.Select(a =>
+		var dayViewModels = days.Select(byDate =>
 		{
-			var byDate = a;
 			var originalWorkDays = activeDays.Where(r => r.Day == byDate).ToArray();
 
 			var totalWorkTime = originalWorkDays.Sum(t =>

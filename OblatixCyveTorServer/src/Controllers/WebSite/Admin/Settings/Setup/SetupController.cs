@@ -82,8 +82,7 @@ public class SetupController(
         _authorizationTokenAccessor.Token.AssertAuthorized(Operation.SecurityAdministration);
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorTrackerSettings.json");
-        var globalSettings = _globalAppSettings.GetSnapshot().GetDeploymentContent() ?? new DeploymentFileDto();
-        var deploymentFile = globalSettings;
+        var deploymentFile = _globalAppSettings.GetSnapshot().GetDeploymentContent() ?? new DeploymentFileDto();
         var server = deploymentFile.Server ?? (deploymentFile.Server = new ClientSettingsServerDto());
         if (server.Url == null)
         {

@@ -12,7 +12,7 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Obsolete.Deploymen
         public PathsSettings Paths { get; set; }
         public PrivacyAndNotificationsSettings PrivacyAndNotifications { get; set; } = new PrivacyAndNotificationsSettings();
         public DatabaseSettings Database { get; set; }
-        public GeneralSettingses General { get; set; } = new GeneralSettingses();
+        public GeneralSettings General { get; set; } = new GeneralSettings();
         public LicensingSettings Licensing { get; set; } = new LicensingSettings();
         public AutomaticVersionCheckSettings AutomaticVersionCheck { get; set; } = new AutomaticVersionCheckSettings();
         public SettingsServer Server { get; set; }

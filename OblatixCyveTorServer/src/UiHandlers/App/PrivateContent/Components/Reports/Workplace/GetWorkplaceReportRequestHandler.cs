@@ -154,25 +154,25 @@ public class GetWorkplaceReportRequestHandler(DayWorkplaceSummaryReader dayWorkp
     /// <summary>
     /// Calculates the productivity percent from productive and unproductive values.
     /// </summary>
-    /// <param name="value1">
-    ///  first value
+    /// <param name="productive">
+    ///  the productive value
     /// </param>
-    /// <param name="value2">
-    ///  second value
+    /// <param name="unproductive">
+    ///  the unproductive value
     /// </param>
     /// <returns>Calculated nullable productivity percent</returns>
-    [return: NotNullIfNotNull(nameof(value1))]
-    internal static decimal? Percent(double? value1, double? value2)
+    [return: NotNullIfNotNull(nameof(productive))]
+    internal static decimal? Percent(double? productive, double? unproductive)
     {
-        // Returns null only when both inputs are null, which matches NotNullIfNotNull on value1.
-        if (value1 is null && value2 is null)
+        // Returns null only when both inputs are null, which matches NotNullIfNotNull on productive.
+        if (productive is null && unproductive is null)
         {
             return null;
         }
 
         // A missing productive value, or zero for both (a missing unproductive value counts as
         // zero), gives 0 instead of dividing by zero.
-        if (value1 is null || (value1 is 0 && value2 is 0 or null))
+        if (productive is null || (productive is 0 && unproductive is 0 or null))
         {
             return 0;
         }
@@ -180,6 +180,6 @@ public class GetWorkplaceReportRequestHandler(DayWorkplaceSummaryReader dayWorkp
         // Productive share of productive plus unproductive, rounded to a whole percent with
         // banker's rounding. For example, 30 and 10 give 75, while 5 and 3 give 62.5, which rounds
         // to 62.
-        return Math.Round((decimal)(value1.Value / (value1.Value + value2.GetValueOrDefault()) * 100), 0);
+        return Math.Round((decimal)(productive.Value / (productive.Value + unproductive.GetValueOrDefault()) * 100), 0);
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace Oblatix.CyveTor.Server.Controllers.WebSite.Settings.Obsolete
 {
-    public class GeneralSettingses
+    public class GeneralSettings
     {
         /// <summary>
         /// Null means the setting was not supplied, not that it is off.
